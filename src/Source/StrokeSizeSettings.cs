@@ -25,7 +25,7 @@ public sealed class StrokeSizeSettings
         }
     }
 
-    private static bool IsValid(double size) => size is 2 or 4 or 6 or 8 or 12;
+    private static bool IsValid(double size) => size is 2 or 4 or 6 or 10 or 16;
 
     public void SetSize(double size)
     {
