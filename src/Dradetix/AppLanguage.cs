@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace Dradetix
@@ -9,6 +10,13 @@ namespace Dradetix
         private readonly string _path;
         public string Code { get; private set; }
         public event EventHandler Changed;
+
+        public AppLanguage(string path)
+        {
+            _path = path;
+            Code = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+            try { if (File.Exists(path)) Code = File.ReadAllText(path).Trim(); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
 
         public void SetLanguage(string code)
         {
