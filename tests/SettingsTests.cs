@@ -72,11 +72,12 @@ public class SettingsTests
     [Fact]
     public void EveryToolbarStrokeSizeIsSavedAndOthersAreRefused()
     {
+        string toolbar = Path.Combine("src", "Dradetix", "Dradetix", "MainWindow.xaml");
         string directory = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(directory, "src", "Dradetix", "Dradetix", "MainWindow.xaml")))
+        while (!File.Exists(Path.Combine(directory, toolbar)))
             directory = Path.GetDirectoryName(directory)!;
         XNamespace xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
-        var sizes = XDocument.Load(Path.Combine(directory, "src", "Dradetix", "Dradetix", "MainWindow.xaml"))
+        var sizes = XDocument.Load(Path.Combine(directory, toolbar))
             .Descendants().Single(e => (string?)e.Attribute(xaml + "Name") == "SizePalette")
             .Elements().Select(button => double.Parse((string)button.Attribute("Tag")!)).ToArray();
         Assert.Equal(5, sizes.Length);
