@@ -72,7 +72,7 @@ public class SettingsTests
     [Fact]
     public void EveryToolbarStrokeSizeIsSavedAndOthersAreRefused()
     {
-        string toolbar = Path.Combine("src", "Dradetix", "Dradetix", "MainWindow.xaml");
+        string toolbar = Path.Combine("src", "MainWindow.xaml");
         string directory = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(directory, toolbar)))
             directory = Path.GetDirectoryName(directory)!;
