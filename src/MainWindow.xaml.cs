@@ -77,9 +77,8 @@ namespace Dradetix
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             _hotKeyManager = new HotKeyManager(this);
-            // Ctrl + Shift
-            int toggleId = _hotKeyManager.Register(6u, Key.D);
-            int clearId = _hotKeyManager.Register(6u, Key.C);
+            int toggleId = _hotKeyManager.Register(HotKeyManager.MOD_CONTROL | HotKeyManager.MOD_SHIFT, Key.D);
+            int clearId = _hotKeyManager.Register(HotKeyManager.MOD_CONTROL | HotKeyManager.MOD_SHIFT, Key.C);
             _hotKeyManager.HotKeyPressed += id =>
             {
                 if (id == toggleId) SetTool(_currentActiveBtn == BtnCursor ? ToolMode.Pen : ToolMode.Cursor,
