@@ -91,9 +91,7 @@ public partial class SettingsWindow : Window
 
     private void WhatsAppButton_Click(object sender, RoutedEventArgs e)
     {
-        Process.Start(new ProcessStartInfo(
-            "https://wa.me/10000000000?text=Hola%2C%20quiero%20comprar%20Dradetix%20Pro%20permanente%20por%20US%249.99.")
-        { UseShellExecute = true });
+        Process.Start(new ProcessStartInfo(SalesInfo.WhatsAppUrl) { UseShellExecute = true });
     }
 
     private void BrowseFolder_Click(object sender, RoutedEventArgs e)
