@@ -32,8 +32,8 @@ public partial class DrawingOverlayWindow : Window
     {
         InitializeComponent();
         FitToWorkArea();
-        SystemParameters.StaticPropertyChanged += SystemParameters_StaticPropertyChanged!;
-        Closed += (_, _) => SystemParameters.StaticPropertyChanged -= SystemParameters_StaticPropertyChanged!;
+        SystemParameters.StaticPropertyChanged += SystemParameters_StaticPropertyChanged;
+        Closed += (_, _) => SystemParameters.StaticPropertyChanged -= SystemParameters_StaticPropertyChanged;
 
         // Ink stroke tracking
         MainInkCanvas.Strokes.StrokesChanged += (s, e) =>
@@ -44,11 +44,11 @@ public partial class DrawingOverlayWindow : Window
             RecordEdit(new AnnotationEdit(() => RestoreInk(before), () => RestoreInk(after)));
         };
 
-        ShapesCanvas.MouseDown += ShapesCanvas_MouseDown!;
-        ShapesCanvas.MouseMove += ShapesCanvas_MouseMove!;
-        ShapesCanvas.MouseUp += ShapesCanvas_MouseUp!;
-        DrawingSurface.PreviewMouseLeftButtonDown += Eraser_MouseDown!;
-        DrawingSurface.PreviewMouseMove += Eraser_MouseMove!;
+        ShapesCanvas.MouseDown += ShapesCanvas_MouseDown;
+        ShapesCanvas.MouseMove += ShapesCanvas_MouseMove;
+        ShapesCanvas.MouseUp += ShapesCanvas_MouseUp;
+        DrawingSurface.PreviewMouseLeftButtonDown += Eraser_MouseDown;
+        DrawingSurface.PreviewMouseMove += Eraser_MouseMove;
         DrawingSurface.PreviewMouseLeftButtonUp += (_, _) => FinishErasing();
         DrawingSurface.MouseLeave += (_, _) => FinishErasing();
         DpiChanged += (_, _) => { if (_currentMode != ToolMode.Cursor) SetMode(_currentMode, _currentColor, _strokeSize); };
