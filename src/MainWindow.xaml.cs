@@ -62,15 +62,15 @@ namespace Dradetix
                     return;
                 }
                 _hotKeyManager?.Dispose();
-                AppLanguage.Shared.Changed -= Language_Changed;
-                _closeSettings.Changed -= Language_Changed;
+                AppLanguage.Shared.Changed -= Preference_Changed;
+                _closeSettings.Changed -= Preference_Changed;
             };
             Closed += (_, _) => _ = Dispatcher.BeginInvoke(new Action(() => _overlay.Close()));
 
             SetTool(ToolMode.Pen, BtnPen);
             RefreshPalette();
-            AppLanguage.Shared.Changed += Language_Changed;
-            _closeSettings.Changed += Language_Changed;
+            AppLanguage.Shared.Changed += Preference_Changed;
+            _closeSettings.Changed += Preference_Changed;
             RefreshLanguage();
         }
 
@@ -237,7 +237,7 @@ namespace Dradetix
             { Owner = this }.ShowDialog();
         }
 
-        private void Language_Changed(object sender, EventArgs e) => RefreshLanguage();
+        private void Preference_Changed(object sender, EventArgs e) => RefreshLanguage();
 
         private void RefreshLanguage()
         {
