@@ -232,9 +232,7 @@ namespace Dradetix
         private void BtnSettings_Click(object sender, RoutedEventArgs e)
         {
             string executable = System.IO.Path.Combine(AppContext.BaseDirectory, "Dradetix.exe");
-            new SettingsWindow(new WindowsStartup(
-                    executable, "Software\\Microsoft\\Windows\\CurrentVersion\\Run"), _closeSettings)
-            { Owner = this }.ShowDialog();
+            new SettingsWindow(new WindowsStartup(executable), _closeSettings) { Owner = this }.ShowDialog();
         }
 
         private void Preference_Changed(object sender, EventArgs e) => RefreshLanguage();
