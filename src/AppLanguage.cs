@@ -5,7 +5,7 @@ using System.IO;
 namespace Dradetix
 {
     // The interface language preference, kept in a small text file.
-    public sealed partial class AppLanguage
+    public sealed class AppLanguage
     {
         private readonly string _path;
         public string Code { get; private set; }
