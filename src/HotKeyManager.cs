@@ -35,8 +35,8 @@ namespace Dradetix
         {
             int id = ++_currentId;
             uint virtualKey = (uint)KeyInterop.VirtualKeyFromKey(key);
-            RegisterHotKey(_hwnd, id, modifiers, virtualKey);
-            return id;
+            // 0 when another program already holds the combination
+            return RegisterHotKey(_hwnd, id, modifiers, virtualKey) ? id : 0;
         }
 
         private IntPtr HwndHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
